@@ -1,0 +1,1 @@
+CREATE TABLE users (sjhm NVARCHAR(20), name NVARCHAR(50), pass NVARCHAR(50), grsb NVARCHAR(32));
