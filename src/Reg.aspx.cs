@@ -45,7 +45,7 @@ namespace _zentevia_com
                 Response.Write(2);
                 Response.End();
             }
-            if (Phone == null)
+            if (Phone == null || Phone.Length < 6)
             {
                 Response.Write(0);
                 Response.End();
@@ -115,6 +115,7 @@ namespace _zentevia_com
                     {
                         Response.Write(13);
                     }
+                    wap.conn.Close();
                     return;
                 }
             }
