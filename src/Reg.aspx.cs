@@ -88,9 +88,9 @@ namespace _zentevia_com
                 Response.End();
             }
             wap wap = new wap();
-            System.Data.SqlClient.SqlDataReader aa = wap.SqlSet("SELECT * FROM users WHERE sjhm='" + SqlText(Phone) + "'");
-            aa.Read();
-            if (aa.HasRows)
+            System.Data.SqlClient.SqlDataReader reader = wap.SqlSet("SELECT * FROM users WHERE sjhm='" + SqlText(Phone) + "'");
+            reader.Read();
+            if (reader.HasRows)
             {
                 if (SetPass)
                 {
@@ -107,7 +107,7 @@ namespace _zentevia_com
                 }
                 else
                 {
-                    if (aa["sjhm"].ToString() == Phone.ToString())
+                    if (reader["sjhm"].ToString() == Phone.ToString())
                     {
                         Response.Write(8);
                     }
