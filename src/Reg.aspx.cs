@@ -95,8 +95,7 @@ namespace _zentevia_com
                 if (SetPass)
                 {
                     wap.conn.Close();
-                    bool za = wap.SqlExe("UPDATE [users] set [pass]='" + SqlText(grsb) + "' where [sjhm]='" + SqlText(Phone) + "'");
-                    if (za)
+                    if (wap.SqlExe("UPDATE [users] set [pass]='" + SqlText(grsb) + "' where [sjhm]='" + SqlText(Phone) + "'"))
                     {
                         Response.Write(11);
                     }
@@ -107,7 +106,7 @@ namespace _zentevia_com
                 }
                 else
                 {
-                    if (reader["sjhm"].ToString() == Phone.ToString())
+                    if (reader["sjhm"].ToString() == Phone)
                     {
                         Response.Write(8);
                     }
@@ -123,8 +122,7 @@ namespace _zentevia_com
             {
                 wap.conn.Close();
                 string strSql = "insert into [users](sjhm,name,pass,grsb)values('" + SqlText(Phone) + "','" + SqlText(name) + "','" + SqlText(grsb) + "','" + SqlText(wap.md5(grsb + name, 32)) + "')";
-                bool LrLog = wap.SqlExe(strSql);
-                if (LrLog)
+                if (wap.SqlExe(strSql))
                 {
                     Response.Write(1);
                 }
